@@ -53,10 +53,10 @@ namespace GTA.Native
                 case Hash.IS_PED_IN_ANY_VEHICLE:
                     return (T)(object)(((Ped)arguments[0]).CurrentVehicle != null);
                 case Hash.GET_ENTITY_BONE_INDEX_BY_NAME:
-                    return (T)(object)vehicle.BoneNames.IndexOf((string)arguments[1]);
+                    return (T)(object)vehicle.boneNames.IndexOf((string)arguments[1]);
                 default:
                     // GET_WORLD_POSITION_OF_ENTITY_BONE: the bone's offset turned by the heading.
-                    Vector3 offset = vehicle.BoneOffsets[(int)arguments[1]];
+                    Vector3 offset = vehicle.boneOffsets[(int)arguments[1]];
                     double angle = vehicle.Heading * System.Math.PI / 180.0;
                     float cos = (float)System.Math.Cos(angle);
                     float sin = (float)System.Math.Sin(angle);

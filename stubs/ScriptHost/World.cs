@@ -129,8 +129,8 @@ namespace GTA
     /// </summary>
     public class Vehicle
     {
-        internal List<string> BoneNames = new List<string> { "handle_dside_f", "handle_pside_f", "bonnet", "boot", "handle_dside_r", "handle_pside_r" };
-        internal List<Vector3> BoneOffsets = new List<Vector3>
+        internal List<string> boneNames = new List<string> { "handle_dside_f", "handle_pside_f", "bonnet", "boot", "handle_dside_r", "handle_pside_r" };
+        internal List<Vector3> boneOffsets = new List<Vector3>
         {
             new Vector3(-0.9f, 0.3f, 0.5f), new Vector3(0.9f, 0.3f, 0.5f), new Vector3(0.0f, 1.8f, 0.5f),
             new Vector3(0.0f, -2.2f, 0.5f), new Vector3(-0.9f, -0.8f, 0.5f), new Vector3(0.9f, -0.8f, 0.5f),
@@ -147,7 +147,7 @@ namespace GTA
 
             if (twoDoor)
             {
-                BoneNames.RemoveRange(4, 2);
+                boneNames.RemoveRange(4, 2);
             }
         }
 
