@@ -56,7 +56,7 @@ namespace GTA.Native
                     return (T)(object)vehicle.boneNames.IndexOf((string)arguments[1]);
                 default:
                     // GET_WORLD_POSITION_OF_ENTITY_BONE: the bone's offset turned by the heading.
-                    Vector3 offset = vehicle.boneOffsets[(int)arguments[1]];
+                    Vector3 offset = Vehicle.boneOffsets[(int)arguments[1]];
                     double angle = vehicle.Heading * System.Math.PI / 180.0;
                     float cos = (float)System.Math.Cos(angle);
                     float sin = (float)System.Math.Sin(angle);

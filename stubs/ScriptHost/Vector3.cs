@@ -1,5 +1,4 @@
 // A stand-in for the game's script host: see Script.cs.
-using System;
 
 namespace GTA.Math
 {

@@ -130,7 +130,7 @@ namespace GTA
     public class Vehicle
     {
         internal List<string> boneNames = new List<string> { "handle_dside_f", "handle_pside_f", "bonnet", "boot", "handle_dside_r", "handle_pside_r" };
-        internal List<Vector3> boneOffsets = new List<Vector3>
+        internal static readonly Vector3[] boneOffsets =
         {
             new Vector3(-0.9f, 0.3f, 0.5f), new Vector3(0.9f, 0.3f, 0.5f), new Vector3(0.0f, 1.8f, 0.5f),
             new Vector3(0.0f, -2.2f, 0.5f), new Vector3(-0.9f, -0.8f, 0.5f), new Vector3(0.9f, -0.8f, 0.5f),
