@@ -193,25 +193,25 @@ namespace ClickDoors
                 {
                     // While seated, the last vehicle is taken to be the one the player is sitting
                     // in.
-                    Vehicle closestVehicle = Game.Player.LastVehicle;
+                    Vehicle currentVehicle = Game.Player.LastVehicle;
 
-                    if (closestVehicle != null)
+                    if (currentVehicle != null)
                     {
                         // This test is separate from the chain below it. The driver seat matches
                         // none of the later seat tests, so it toggles only door 0.
                         if (Game.Player.Character.SeatIndex == VehicleSeat.Driver)
                         {
-                            float driverOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, closestVehicle, 0);
+                            float driverOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, currentVehicle, 0);
                             // A door angle ratio of 0.25 or more counts as open and is shut;
                             // anything less is opened. A door left slightly ajar therefore opens
                             // fully.
                             if (driverOpenness >= 0.25f)
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, closestVehicle, 0, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, currentVehicle, 0, false);
                             }
                             else
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, closestVehicle, 0, false, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, currentVehicle, 0, false, false);
                             }
                         }
 
@@ -219,38 +219,38 @@ namespace ClickDoors
                         // right rear to 3.
                         if (Game.Player.Character.SeatIndex == VehicleSeat.LeftRear)
                         {
-                            float passRearOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, closestVehicle, 2);
+                            float passRearOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, currentVehicle, 2);
                             if (passRearOpenness >= 0.25f)
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, closestVehicle, 2, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, currentVehicle, 2, false);
                             }
                             else
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, closestVehicle, 2, false, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, currentVehicle, 2, false, false);
                             }
                         }
                         else if (Game.Player.Character.SeatIndex == VehicleSeat.RightFront)
                         {
-                            float passFrontOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, closestVehicle, 1);
+                            float passFrontOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, currentVehicle, 1);
                             if (passFrontOpenness >= 0.25f)
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, closestVehicle, 1, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, currentVehicle, 1, false);
                             }
                             else
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, closestVehicle, 1, false, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, currentVehicle, 1, false, false);
                             }
                         }
                         else if (Game.Player.Character.SeatIndex == VehicleSeat.RightRear)
                         {
-                            float passRearOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, closestVehicle, 3);
+                            float passRearOpenness = Function.Call<float>(Hash.GET_VEHICLE_DOOR_ANGLE_RATIO, currentVehicle, 3);
                             if (passRearOpenness >= 0.25f)
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, closestVehicle, 3, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, currentVehicle, 3, false);
                             }
                             else
                             {
-                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, closestVehicle, 3, false, false);
+                                Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, currentVehicle, 3, false, false);
                             }
                         }
                     }
