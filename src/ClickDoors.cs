@@ -311,7 +311,7 @@ namespace ClickDoors
                                             // so a car heading 100 gives a player heading 10.
                                             Game.Player.Character.Heading = closestVehicle.Heading;
                                             Game.Player.Character.Task.PlayAnimation("veh@low@front_ds@enter_exit", "d_close_out", 4.0f, -1, AnimationFlags.None);
-                                            // Door doors move at once, without waiting on a timer,
+                                            // Side doors move at once, without waiting on a timer,
                                             // and do not touch can_execute.
                                             Function.Call(Hash.SET_VEHICLE_DOOR_SHUT, closestVehicle, 0, false);
                                         }
